@@ -256,9 +256,8 @@ namespace ClientRuntime
             {
                 LastRequest = SerializationTools.jsonSerialize(obj, obj.GetType());
                 // The field is named parameters because params is a C# keyword, and JSON-RPC
-                // expects the key "params". The replace covers the whole text, so any value
-                // containing "parameters", such as echo data, is also rewritten.
-                LastRequest = LastRequest.Replace("parameters", "params");
+                // expects the key "params". Only the key is renamed, not values that hold the word.
+                LastRequest = LastRequest.Replace("\"parameters\":", "\"params\":");
             }
             catch (Exception ex)
             {
@@ -294,7 +293,7 @@ namespace ClientRuntime
         {            
             // Send has already done this replacement, so it changes nothing for Send's requests
             // and only matters when SendRequest is called directly.
-            request = request.Replace("parameters", "params");
+            request = request.Replace("\"parameters\":", "\"params\":");
             switch (ctype)
             {
                 case EspfCommunicationPocessType.TCP:
