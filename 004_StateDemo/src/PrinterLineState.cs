@@ -44,6 +44,9 @@ namespace StateDemo
             lblStatus = new Label();
             lblStatus.AutoSize = true;
             pixStatus = new PictureBox();
+            // Mono loads an ImageLocation asynchronously and throws when a second one is set
+            // before the first has loaded, as UpdateContent does; a synchronous load avoids that.
+            pixStatus.WaitOnLoad = true;
             pixStatus.ImageLocation = "feu_vert.png";
             pixStatus.SizeMode = PictureBoxSizeMode.AutoSize;
             Button btnRemove = new Button();
