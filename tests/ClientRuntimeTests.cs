@@ -1,6 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using ClientRuntime;
 using EspfService;
 using Xunit;
@@ -56,6 +61,30 @@ public class ClientRuntimeTests : IDisposable
     {
         Assert.Equal("OK", BusinessHelper.SendCommand("P1", "PRINT", "1000"));
         Assert.Equal("READY", BusinessHelper.GetStatus("P1"));
+    }
+
+    [Fact]
+    public void AnswerThatArrivesInTwoPartsIsReadWhole()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Task server = Task.Run(() =>
+        {
+            using (TcpClient client = listener.AcceptTcpClient())
+            {
+                NetworkStream stream = client.GetStream();
+                stream.Read(new byte[4096], 0, 4096);
+                byte[] answer = Encoding.UTF8.GetBytes("{\"jsonrpc\":\"2.0\",\"id\":\"ECHO10\",\"result\":\"hello\"}");
+                stream.Write(answer, 0, 20);
+                Thread.Sleep(200);
+                stream.Write(answer, 20, answer.Length - 20);
+            }
+        });
+        BusinessHelper.Port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+
+        Assert.Equal("hello", BusinessHelper.SendEcho("hello"));
+        server.Wait();
+        listener.Stop();
     }
 
     [Fact]

@@ -63,6 +63,33 @@ public class StateDemoTests : IDisposable
     }
 
     [Fact]
+    public void RequestTextBoxStaysWithNoPrinterLeft()
+    {
+        BusinessHelper.AddRemoveDevice("P1", false);
+        BusinessHelper.AddRemoveDevice("P2", false);
+
+        // The refresh button is the first button of the top row.
+        Descendants(stateDemo).OfType<Button>().First().PerformClick();
+
+        Assert.Empty(Descendants(stateDemo).OfType<PrinterLineState>());
+        Assert.Single(Descendants(stateDemo).OfType<TextBox>());
+    }
+
+    [Fact]
+    public void RefreshGoesOnWhileTheServiceIsStopped()
+    {
+        service.Stop();
+        stateDemo.MyTimer.Start();
+        DateTime end = DateTime.Now.AddSeconds(1.5);
+        while (DateTime.Now < end)
+            Application.DoEvents();
+        stateDemo.MyTimer.Stop();
+
+        Assert.StartsWith("Error:", Descendants(stateDemo).OfType<TextBox>().Single().Text);
+        Assert.Equal(2, Descendants(stateDemo).OfType<PrinterLineState>().Count());
+    }
+
+    [Fact]
     public void RemoveButtonRemovesThePrinter()
     {
         // The remove button is the row's only button with an image.

@@ -271,8 +271,8 @@ namespace ClientRuntime
 
             try
             {
-                // An empty answer, which both transports return after a swallowed failure, cannot
-                // be parsed and ends up here with the empty text shown between the markers.
+                // An empty answer, from a service that closes the connection without replying,
+                // cannot be parsed and ends up here with the empty text shown between the markers.
                 answer = (EspfRequest.EspfResponse)SerializationTools.jsonDeserialize(LastAnswer, typeof(EspfRequest.EspfResponse));
             }
             catch (Exception ex)
@@ -313,9 +313,8 @@ namespace ClientRuntime
             TcpClient client = new TcpClient(ip, int.Parse(port));
             var resultat = string.Empty;
 
-            // Any failure after connecting is swallowed, and the text read so far is returned,
-            // possibly empty. A refused connection or a non-numeric port fails before this try and
-            // propagates to the caller.
+            // A failure after connecting is reported as a communication error. A refused connection
+            // or a non-numeric port fails before this try and propagates to the caller as it is.
             try
             {
                 NetworkStream ns = client.GetStream();
@@ -330,25 +329,28 @@ namespace ClientRuntime
                 var newsize = 1024;
                 var buffer1 = new byte[newsize];
                 var readed = 0;
+                var received = new MemoryStream();
 
                 var readok = false;
-                // readok forces at least one blocking Read. After that, reading continues only
-                // while bytes are already buffered. The 10 ms pause gives the rest of a reply time
-                // to arrive before DataAvailable is checked again.
-                while (ns.DataAvailable || !readok)
+                // Reading goes on, however many segments the reply comes in and however far apart,
+                // until the bytes received form one complete JSON answer or the service closes the
+                // connection.
+                while (!readok)
                 {
                     readed = ns.Read(buffer1, 0, buffer1.Length);
                     nDataLen += readed;
 
-                    resultat = resultat + Encoding.UTF8.GetString(buffer1, 0, readed);
-                    readok = true;
-                    System.Threading.Thread.Sleep(10);
+                    received.Write(buffer1, 0, readed);
+                    readok = readed == 0 || IsCompleteJson(received.ToArray());
                 }
+                // The bytes are decoded together, so a character split between two reads stays whole.
+                resultat = Encoding.UTF8.GetString(received.ToArray());
 
                 ns.Close();
             }
-            catch(Exception)
+            catch(Exception ex)
             {
+                throw new Exception("Communication Error : " + ex.Message);
             }
             finally
             {
@@ -367,8 +369,7 @@ namespace ClientRuntime
 
             try
             {
-                // Waits at most 1000 ms. A timeout is caught below, and an empty string is
-                // returned.
+                // Waits at most 1000 ms. A timeout is reported below as a communication error.
                 nampd.Connect(1000);
                 //We are connected, thus communicate using PipeStream...
                 nampd.ReadMode = System.IO.Pipes.PipeTransmissionMode.Message;
@@ -381,20 +382,23 @@ namespace ClientRuntime
 
                     var nLen = 0;
                     var buff = new byte[1024];
+                    var received = new MemoryStream();
 
                     // Reads 1024-byte chunks until the service's message ends, so replies longer
-                    // than the buffer are joined.
+                    // than the buffer are joined, and decodes them together once the message is whole.
                     do
                     {
                         nLen = nampd.Read(buff, 0, 1024);
 
-                        resultat = resultat + System.Text.Encoding.UTF8.GetString(buff, 0, nLen);
+                        received.Write(buff, 0, nLen);
                     }
                     while (!nampd.IsMessageComplete);
+                    resultat = System.Text.Encoding.UTF8.GetString(received.ToArray());
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw new Exception("Communication Error : " + ex.Message);
             }
             finally
             {
@@ -403,6 +407,24 @@ namespace ClientRuntime
             }
 
             return resultat;
+        }
+
+        //---------------------------------------------------------------------------
+        // True when data holds one whole JSON value: one cut short fails to read.
+        private static bool IsCompleteJson(byte[] data)
+        {
+            try
+            {
+                var reader = JsonReaderWriterFactory.CreateJsonReader(data, System.Xml.XmlDictionaryReaderQuotas.Max);
+                while (reader.Read())
+                {
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         //---------------------------------------------------------------------------

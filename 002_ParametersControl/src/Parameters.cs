@@ -11,8 +11,8 @@ namespace ParametersControl
 
 		public static string Get(string key)
 		{
-			// Loaded once on first use; a failed load leaves the field null and the next line
-			// throws.
+			// Loaded once on first use; while the file cannot be read, every key reads null, as a
+			// key missing from the file does.
 			if (_dic == null)
 			{
                 _dic = DictionaryFactory.Load(
@@ -21,7 +21,7 @@ namespace ParametersControl
                 // nom de section
                 ,"Parameters");
 			}
-			return (string)_dic[key];
+			return _dic == null ? null : (string)_dic[key];
 		}
 
 	}

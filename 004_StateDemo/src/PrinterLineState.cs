@@ -51,6 +51,8 @@ namespace StateDemo
             pixStatus.SizeMode = PictureBoxSizeMode.AutoSize;
             Button btnRemove = new Button();
             btnRemove.BackgroundImage = (Image)new System.Drawing.Bitmap("remove.png");
+            // Each row loads its own image, released with the row.
+            btnRemove.Disposed += delegate { btnRemove.BackgroundImage.Dispose(); };
             btnRemove.BackgroundImageLayout = ImageLayout.Zoom;
             btnRemove.FlatStyle = FlatStyle.Flat;
             btnRemove.ForeColor = ClientRuntime.BusinessHelper.BgColor;

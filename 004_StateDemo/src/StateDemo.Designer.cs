@@ -77,11 +77,19 @@ namespace StateDemo
             adUI.ShowDialog();
             if (!string.IsNullOrEmpty(adUI.DeviceName))
             {
-                ClientRuntime.BusinessHelper.AddRemoveDevice(adUI.DeviceName, true);
-                TxtbxRequest.Text = "Request:" + "\r\n" + ClientRuntime.EspfClientProcessor.LastRequest + "\r\n\r\n" + "Answer:" + "\r\n" + ClientRuntime.EspfClientProcessor.LastAnswer;
-                //try to release CPU for server process 
-                recomposeUI = 2 ;
+                try
+                {
+                    ClientRuntime.BusinessHelper.AddRemoveDevice(adUI.DeviceName, true);
+                    TxtbxRequest.Text = "Request:" + "\r\n" + ClientRuntime.EspfClientProcessor.LastRequest + "\r\n\r\n" + "Answer:" + "\r\n" + ClientRuntime.EspfClientProcessor.LastAnswer;
+                    //try to release CPU for server process 
+                    recomposeUI = 2 ;
+                }
+                catch (Exception)
+                {
+                    MessageBox.Show("Cannot send request !", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                }
             }
+            adUI.Dispose();
         }
     
         #endregion // Class constructors
@@ -92,6 +100,17 @@ namespace StateDemo
             try
             {
                 flowLayoutPanel1.Controls.Clear();
+                // The rows taken off the panel are disposed, with their handles and images.
+                if (lines != null)
+                {
+                    foreach (var line in lines)
+                    {
+                        if (line != null)
+                        {
+                            line.Dispose();
+                        }
+                    }
+                }
                 lines = null ;
                 flowLayoutPanel1.BackColor = ClientRuntime.BusinessHelper.BgColor;
                 string[] result = ClientRuntime.BusinessHelper.GetSupervisedPrinter(ClientRuntime.BusinessHelper.Model,"0");
@@ -108,11 +127,17 @@ namespace StateDemo
                     }
                 }
                 flowLayoutPanel1.Controls.Add(flp2);
-                flowLayoutPanel1.Controls.AddRange(lines);
+                if (lines != null)
+                {
+                    flowLayoutPanel1.Controls.AddRange(lines);
+                }
                 flowLayoutPanel1.Controls.Add(TxtbxRequest);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // The failure shows in the text box, below the rows built so far.
+                TxtbxRequest.Text = "Error:" + "\r\n" + ex.Message;
+                flowLayoutPanel1.Controls.Add(TxtbxRequest);
             }
         }
         #endregion // Class methods
@@ -134,12 +159,21 @@ namespace StateDemo
         {
             if (lines != null)
             {
-                foreach (var line in lines)
+                try
                 {
-                    if (line != null)
+                    foreach (var line in lines)
                     {
-                        line.UpdateContent();
+                        if (line != null)
+                        {
+                            line.UpdateContent();
+                        }
                     }
+                }
+                catch (Exception ex)
+                {
+                    // The service may be stopped for a while: the rows keep their last state
+                    // and the refresh goes on at the next tick.
+                    TxtbxRequest.Text = "Error:" + "\r\n" + ex.Message;
                 }
             }
         }
@@ -175,10 +209,11 @@ namespace StateDemo
             {
                 List<string> list = new List<string>();
                 StreamReader rdFile = new StreamReader(fInfo.FullName);
-                do
+                while (rdFile.EndOfStream == false)
                 {
                     list.Add(rdFile.ReadLine());
-                } while (rdFile.EndOfStream == false);
+                }
+                rdFile.Close();
                 comboBox1.Items.Clear();
                 comboBox1.Items.AddRange(list.ToArray());
                 comboBox1.SelectedItem = ClientRuntime.BusinessHelper.Model ;

@@ -47,10 +47,10 @@ namespace PrinterStatus {
             if (_status != null) {
                 _statusHelper = new QuanolinPrinterStatusHelper();
                 Console.WriteLine("Status of your printer: \n");
-                // The decode result is dropped. Info then reports whatever the helper's status
-                // bytes hold, which after a failed Update is their earlier content.
-                _ = _statusHelper.Update(_status);
-                Console.WriteLine(_statusHelper.Info());
+                // A status that cannot be decoded is reported as such, not as the helper's
+                // earlier status bytes.
+                IPrinterStatusHelperError error = _statusHelper.Update(_status);
+                Console.WriteLine(error == IPrinterStatusHelperError.NoError ? _statusHelper.Info() : "Error decoding the status of your printer: " + error);
             }
             else {
                 Console.WriteLine("Error ReadStatus of your printer: \n");
