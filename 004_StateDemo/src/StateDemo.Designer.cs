@@ -112,6 +112,8 @@ namespace StateDemo
                     }
                 }
                 lines = null ;
+                // The refresh and add buttons come first, so they stay even when building the rows fails.
+                flowLayoutPanel1.Controls.Add(flp2);
                 flowLayoutPanel1.BackColor = ClientRuntime.BusinessHelper.BgColor;
                 string[] result = ClientRuntime.BusinessHelper.GetSupervisedPrinter(ClientRuntime.BusinessHelper.Model,"0");
                 if (result != null)
@@ -126,7 +128,6 @@ namespace StateDemo
                         }
                     }
                 }
-                flowLayoutPanel1.Controls.Add(flp2);
                 if (lines != null)
                 {
                     flowLayoutPanel1.Controls.AddRange(lines);
