@@ -1,14 +1,10 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.IO.Pipes;
-using System.Linq;
 using System.Net.Sockets;
 using System.Runtime.Serialization.Json;
 using System.Text;
-using System.Timers;
 using ClientRuntime.EspfRequest;
 
 namespace ClientRuntime
@@ -49,13 +45,11 @@ namespace ClientRuntime
             if (String.IsNullOrEmpty(sEvent) || String.IsNullOrEmpty(printer))
                 throw new NullReferenceException("BusinessHelper.PrinterSetEvent");
 
-            string id = ""+225;
+            string id = "225";
             var param = new EspfParamsSupervision { action = sEvent, device = printer };
             var request = new EspfSupervision { jsonrpc = "2.0", method = "SUPERVISION.SetEvent", id = id, parameters = param };
             
             resultat = EspfClientProcessor.Send(IP, Port, CommProcType, request);
-            var answer = new EspfResponse();
-            answer.result = resultat;
            
             return resultat;
         }
@@ -68,7 +62,7 @@ namespace ClientRuntime
             if (String.IsNullOrEmpty(printer))
                 throw new NullReferenceException("BusinessHelper.PrinterGetEvent");
 
-            string id = "" + 222;
+            string id = "222";
             var param = new EspfParamsSupervision { device = printer };
             // jsonrpc is left at the "2.0" set by the EspfRequest constructor.
             var request = new EspfSupervision { method = "SUPERVISION.GetEvent", id = id, parameters = param };
@@ -86,7 +80,7 @@ namespace ClientRuntime
             if (String.IsNullOrEmpty(printer))
                 throw new NullReferenceException("BusinessHelper.PrinterGetState");
 
-            string id = "" + 223;
+            string id = "223";
             var param = new EspfParamsSupervision { device = printer };
             var request = new EspfSupervision { method = "SUPERVISION.GetState", id = id, parameters = param };
             
@@ -105,7 +99,7 @@ namespace ClientRuntime
                 if (String.IsNullOrEmpty(model))
                         throw new NullReferenceException("BusinessHelper.GetSupervisedPrinter");
 
-                string id = "" + 220;
+                string id = "220";
                 var param = new EspfParamsSupervision { device = model, level = level };
                 var request = new EspfSupervision { method = "SUPERVISION.List", id = id, parameters = param };
 
@@ -132,7 +126,7 @@ namespace ClientRuntime
         {
             // The id is constant. Each Send uses its own connection, so a reply is tied to its
             // request by the exchange rather than by id.
-            string id = "ECHO" + 10;
+            string id = "ECHO10";
             var param = new EspfParamsEcho { data = echo };
             var request = new EspfEcho { method = "ECHO.Echo", id = id, parameters = param };
 
@@ -141,7 +135,7 @@ namespace ClientRuntime
 
         public static string AddRemoveDevice(string device, bool needAdd)
         {
-            string id = "SUPERVISION" + 25;
+            string id = "SUPERVISION25";
             var param = new EspfParamsSupervision { device = device };
             var request = new EspfSupervision { parameters = param };
             request.method = needAdd ? "SUPERVISION.AddDevice" : "SUPERVISION.RemoveDevice";
@@ -152,7 +146,7 @@ namespace ClientRuntime
 
         public static string SendCommand(string device, string cmd, string timeout)
         {
-            string id = "CMD" + 42;
+            string id = "CMD42";
             var param = new EspfParamsCmd { command = cmd, device = device, timeout = timeout };
             var request = new EspfCmd { parameters = param };
             request.method = "CMD.SendCommand";
@@ -163,7 +157,7 @@ namespace ClientRuntime
 
         public static string GetStatus(string device)
         {
-            string id = "CMD" + 54;
+            string id = "CMD54";
             var param = new EspfParamsCmd { device = device };
             var request = new EspfCmd { parameters = param };
             request.method = "CMD.GetStatus";
@@ -319,8 +313,6 @@ namespace ClientRuntime
             {
                 NetworkStream ns = client.GetStream();
 
-                var nDataLen = 0;
-
                 byte[] bytes = Encoding.UTF8.GetBytes(request);
                 // The request is written with no length prefix or terminator.
                 ns.Write(bytes, 0, bytes.Length);
@@ -338,7 +330,6 @@ namespace ClientRuntime
                 while (!readok)
                 {
                     readed = ns.Read(buffer1, 0, buffer1.Length);
-                    nDataLen += readed;
 
                     received.Write(buffer1, 0, readed);
                     readok = readed == 0 || IsCompleteJson(received.ToArray());
@@ -365,20 +356,20 @@ namespace ClientRuntime
         {
             var resultat = string.Empty;
             // For pipes, ip is the server name and port is the pipe name.
-            NamedPipeClientStream nampd = new NamedPipeClientStream(ip, port, PipeDirection.InOut);
+            NamedPipeClientStream pipeClient = new NamedPipeClientStream(ip, port, PipeDirection.InOut);
 
             try
             {
                 // Waits at most 1000 ms. A timeout is reported below as a communication error.
-                nampd.Connect(1000);
+                pipeClient.Connect(1000);
                 //We are connected, thus communicate using PipeStream...
-                nampd.ReadMode = System.IO.Pipes.PipeTransmissionMode.Message;
+                pipeClient.ReadMode = System.IO.Pipes.PipeTransmissionMode.Message;
 
-                if (nampd.IsConnected)
+                if (pipeClient.IsConnected)
                 {
                     byte[] serverRequest = System.Text.Encoding.UTF8.GetBytes(request);
 
-                    nampd.Write(serverRequest, 0, serverRequest.Length);
+                    pipeClient.Write(serverRequest, 0, serverRequest.Length);
 
                     var nLen = 0;
                     var buff = new byte[1024];
@@ -388,11 +379,11 @@ namespace ClientRuntime
                     // than the buffer are joined, and decodes them together once the message is whole.
                     do
                     {
-                        nLen = nampd.Read(buff, 0, 1024);
+                        nLen = pipeClient.Read(buff, 0, 1024);
 
                         received.Write(buff, 0, nLen);
                     }
-                    while (!nampd.IsMessageComplete);
+                    while (!pipeClient.IsMessageComplete);
                     resultat = System.Text.Encoding.UTF8.GetString(received.ToArray());
                 }
             }
@@ -402,8 +393,8 @@ namespace ClientRuntime
             }
             finally
             {
-                nampd.Close();
-                nampd.Dispose();
+                pipeClient.Close();
+                pipeClient.Dispose();
             }
 
             return resultat;
