@@ -50,7 +50,7 @@ namespace StateDemo
             pixStatus.ImageLocation = "feu_vert.png";
             pixStatus.SizeMode = PictureBoxSizeMode.AutoSize;
             Button btnRemove = new Button();
-            btnRemove.BackgroundImage = (Image)new System.Drawing.Bitmap("remove.png");
+            btnRemove.BackgroundImage = new System.Drawing.Bitmap("remove.png");
             // Each row loads its own image, released with the row.
             btnRemove.Disposed += delegate { btnRemove.BackgroundImage.Dispose(); };
             btnRemove.BackgroundImageLayout = ImageLayout.Zoom;
@@ -211,23 +211,23 @@ namespace StateDemo
                 {
                     // A pending event overrides the state colour.
                     pixStatus.ImageLocation = "attention.png";
-                    foreach (String var in result[1].Split(','))
+                    foreach (String action in result[1].Split(','))
                     {
                         // Only the exact uppercase actions match; any other action is skipped.
-                        switch (var)
+                        switch (action)
                         {
                             case "OK":
-                                btnOk.Text = result[0] + ":" + var;
+                                btnOk.Text = result[0] + ":" + action;
                                 btnOk.Visible = true;
                                 btnOk.Enabled = true;
                                 break;
                             case "RETRY":
-                                btnRetry.Text = result[0] + ":" + var;
+                                btnRetry.Text = result[0] + ":" + action;
                                 btnRetry.Visible = true;
                                 btnRetry.Enabled = true;
                                 break;
                             case "CANCEL":
-                                btnCancel.Text = result[0] + ":" + var;
+                                btnCancel.Text = result[0] + ":" + action;
                                 btnCancel.Visible = true;
                                 btnCancel.Enabled = true;
                                 break;

@@ -25,7 +25,7 @@ namespace StateDemo
             flp2.Width = 700;
             flp2.Height = 70;
             btnRefresh = new Button();
-            btnRefresh.BackgroundImage = (Image)new Bitmap("refresh.png");
+            btnRefresh.BackgroundImage = new Bitmap("refresh.png");
             btnRefresh.BackgroundImageLayout = ImageLayout.Zoom;
             btnRefresh.FlatStyle = FlatStyle.Flat;
             btnRefresh.Height = 50;
@@ -34,7 +34,7 @@ namespace StateDemo
             btnRefresh.Click += new EventHandler(btnRefresh_Click);
             flp2.Controls.Add(btnRefresh);
             btnNew = new Button();
-            btnNew.BackgroundImage = (Image)new Bitmap("plus.png");
+            btnNew.BackgroundImage = new Bitmap("plus.png");
             btnNew.BackgroundImageLayout = ImageLayout.Zoom;
             btnNew.FlatStyle = FlatStyle.Flat;
             btnNew.ForeColor = ClientRuntime.BusinessHelper.BgColor;
@@ -124,7 +124,7 @@ namespace StateDemo
                         if (!string.IsNullOrEmpty(result[i]))
                         {
                             lines[i] = new PrinterLineState(result[i],  ref TxtbxRequest);
-                            lines[i].notifyDeviceListChange += new PrinterLineState.DeviceListChangeHandler(OnDeviceListChangeChange);
+                            lines[i].notifyDeviceListChange += new PrinterLineState.DeviceListChangeHandler(OnDeviceListChange);
                         }
                     }
                 }
@@ -143,7 +143,7 @@ namespace StateDemo
         }
         #endregion // Class methods
 
-        private void OnDeviceListChangeChange(PrinterLineState pls, EventArgs e)
+        private void OnDeviceListChange(PrinterLineState pls, EventArgs e)
         {
             if (recomposeUI == 0)
             {
@@ -203,7 +203,7 @@ namespace StateDemo
 
         }
 
-        private void PrinterSelector_Load(object sender, EventArgs e)
+        private void StateDemo_Load(object sender, EventArgs e)
         {
             FileInfo fInfo = new FileInfo("printerlist.txt");
             if (fInfo.Exists == true)
@@ -284,7 +284,7 @@ namespace StateDemo
             this.Margin = new System.Windows.Forms.Padding(4, 3, 4, 3);
             this.Name = "StateDemo";
             this.Size = new System.Drawing.Size(700, 538);
-            this.Load += new System.EventHandler(this.PrinterSelector_Load);
+            this.Load += new System.EventHandler(this.StateDemo_Load);
             this.Paint += new System.Windows.Forms.PaintEventHandler(this.StateDemo_Paint);
             this.ResumeLayout(false);
             this.PerformLayout();
