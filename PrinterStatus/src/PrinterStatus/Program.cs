@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using PrinterStatus;
 using SupervisorLayer;
 
 namespace PrinterStatus {
@@ -57,7 +56,7 @@ namespace PrinterStatus {
             }
             // The handle is closed on both the success and the error path, before waiting for a
             // key.
-            _ = ClosePebble(_printerPtr);
+            ClosePebble(_printerPtr);
             Console.WriteLine("Press a key to continue ...");
             Console.ReadKey();
         }
